@@ -21,6 +21,25 @@ namespace Licensing
         object segmentThree;
         long checksum;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal TrialLicense(string data)
+        {
+            licenseKey = data;
+            try
+            {
+                string[] parts = data.Split('|');
+                long sum = ParseInt64(parts[3], 10);
+                DateTime time = new DateTime(ParseInt64(parts[4], 10));
+                segmentOne = parts[0];
+                segmentTwo = parts[1];
+                segmentThree = parts[2];
+                checksum = sum;
+                firstUseTime = time;
+            }
+            catch
+            {
+            }
+        }
 
         public override string LicenseKey
         {

@@ -39,6 +39,13 @@ namespace TrialNotice
 
         private object components;
 
+        internal TrialForm(LicenseValidator license)
+        {
+            this.license = license;
+            InitializeComponent();
+            UpdateTrialNotice();
+        }
+
         #region Dispose
 
         protected override void Dispose(bool disposing)

@@ -25,6 +25,42 @@ internal sealed class LicenseValidator : License
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
+	internal LicenseValidator(string licenseKey)
+	{
+		this.licenseKey = licenseKey;
+		try
+		{
+			string[] parts = Decrypt(licenseKey, StringDecoder.jt("UwBLAEkATgBTAE8ARgBUAA==")).Split('|');
+			DateTime date = new DateTime(Convert.ToInt64(parts[3]));
+			signature = parts[4];
+			licenseType = parts[0];
+			userName = parts[1];
+			productName = parts[2];
+			startDate = date;
+		}
+		catch
+		{
+		}
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	internal LicenseValidator(Type type)
+		: this(StringDecoder.jt("VABSAEkAQQBMAA=="), type.Name, StringDecoder.jt("UwBLAEkATgBTAE8ARgBUAA=="))
+	{
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	internal LicenseValidator(string licenseType, string userName, string productName)
+	{
+		this.licenseType = licenseType;
+		this.userName = userName;
+		this.productName = productName;
+		startDate = GetNow();
+		signature = HashString((string)ConcatParts(licenseType, userName, productName));
+		licenseKey = Encrypt(string.Join("|", licenseType, userName, productName, startDate.Ticks, signature), StringDecoder.jt("UwBLAEkATgBTAE8ARgBUAA=="));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
 	public override void Dispose()
 	{
 		startDate = DateTime.MinValue;
