@@ -99,29 +99,28 @@ internal sealed class LicenseValidator : License
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private string HashString(string s)
 	{
-		using MD5CryptoServiceProvider mD5CryptoServiceProvider = new MD5CryptoServiceProvider();
-		byte[] input = ComputeHash2(mD5CryptoServiceProvider, GetBytes2(GetUtf8Encoding(), s));
-		return (string)ToBase64(input);
+		using MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+		return (string)ToBase64(ComputeHash(md5, GetBytes(GetUtf8Encoding(), s)));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private string Encrypt(string text, string key)
 	{
-		TripleDESCryptoServiceProvider tripleDESCryptoServiceProvider = new TripleDESCryptoServiceProvider();
-		MD5CryptoServiceProvider mD5CryptoServiceProvider = new MD5CryptoServiceProvider();
+		TripleDESCryptoServiceProvider tripleDes = new TripleDESCryptoServiceProvider();
+		MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
 		string result;
 		try
 		{
-			SetKey(tripleDESCryptoServiceProvider, ComputeHash2(mD5CryptoServiceProvider, GetBytes2(GetUtf8Encoding(), key)));
-			SetCipherMode(tripleDESCryptoServiceProvider, CipherMode.ECB);
-			byte[] array = GetBytes2(GetUtf8Encoding(), text);
-			result = (string)ToBase64(TransformFinal(CreateEncryptor2(tripleDESCryptoServiceProvider), array, 0, array.Length));
+			SetKey(tripleDes, ComputeHash(md5, GetBytes(GetUtf8Encoding(), key)));
+			SetCipherMode(tripleDes, CipherMode.ECB);
+			byte[] bytes = GetBytes(GetUtf8Encoding(), text);
+			result = (string)ToBase64(TransformFinal(CreateEncryptor(tripleDes), bytes, 0, bytes.Length));
 		}
 		finally
 		{
-			if (mD5CryptoServiceProvider != null)
+			if (md5 != null)
 			{
-				DisposeObject(mD5CryptoServiceProvider);
+				DisposeObject(md5);
 			}
 		}
 		return result;
@@ -130,21 +129,21 @@ internal sealed class LicenseValidator : License
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private string Decrypt(string text, string key)
 	{
-		TripleDESCryptoServiceProvider tripleDESCryptoServiceProvider = new TripleDESCryptoServiceProvider();
-		MD5CryptoServiceProvider mD5CryptoServiceProvider = new MD5CryptoServiceProvider();
+		TripleDESCryptoServiceProvider tripleDes = new TripleDESCryptoServiceProvider();
+		MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
 		string result;
 		try
 		{
-			SetKey(tripleDESCryptoServiceProvider, ComputeHash2(mD5CryptoServiceProvider, GetBytes2(GetUtf8Encoding(), key)));
-			SetCipherMode(tripleDESCryptoServiceProvider, CipherMode.ECB);
-			byte[] array = FromBase64(text);
-			result = (string)GetUtf8String(GetUtf8Encoding(), TransformFinal(CreateDecryptor2(tripleDESCryptoServiceProvider), array, 0, array.Length));
+			SetKey(tripleDes, ComputeHash(md5, GetBytes(GetUtf8Encoding(), key)));
+			SetCipherMode(tripleDes, CipherMode.ECB);
+			byte[] bytes = FromBase64(text);
+			result = (string)GetUtf8String(GetUtf8Encoding(), TransformFinal(CreateDecryptor(tripleDes), bytes, 0, bytes.Length));
 		}
 		finally
 		{
-			if (mD5CryptoServiceProvider != null)
+			if (md5 != null)
 			{
-				DisposeObject(mD5CryptoServiceProvider);
+				DisposeObject(md5);
 			}
 		}
 		return result;
@@ -190,15 +189,15 @@ internal sealed class LicenseValidator : License
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static object ConcatParts(object A_0, object A_1, object A_2)
+	internal static object ConcatParts(object first, object second, object third)
 	{
-		return (string)A_0 + (string)A_1 + (string)A_2;
+		return (string)first + (string)second + (string)third;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static bool AreEqual(object A_0, object A_1)
+	internal static bool AreEqual(object first, object second)
 	{
-		return (string)A_0 == (string)A_1;
+		return (string)first == (string)second;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -208,21 +207,21 @@ internal sealed class LicenseValidator : License
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static bool IsAfter(DateTime A_0, DateTime A_1)
+	internal static bool IsAfter(DateTime first, DateTime second)
 	{
-		return A_0 > A_1;
+		return first > second;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static TimeSpan GetElapsed(DateTime A_0, DateTime A_1)
+	internal static TimeSpan GetElapsed(DateTime end, DateTime start)
 	{
-		return A_0 - A_1;
+		return end - start;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static bool IsLongerThan(TimeSpan A_0, TimeSpan A_1)
+	internal static bool IsLongerThan(TimeSpan first, TimeSpan second)
 	{
-		return A_0 > A_1;
+		return first > second;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -232,68 +231,68 @@ internal sealed class LicenseValidator : License
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static byte[] GetBytes2(object A_0, object A_1)
+	internal static byte[] GetBytes(object encoding, object text)
 	{
-		return ((Encoding)A_0).GetBytes((string)A_1);
+		return ((Encoding)encoding).GetBytes((string)text);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static byte[] ComputeHash2(object A_0, byte[] A_1)
+	internal static byte[] ComputeHash(object algorithm, byte[] data)
 	{
-		return ((HashAlgorithm)A_0).ComputeHash(A_1);
+		return ((HashAlgorithm)algorithm).ComputeHash(data);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static object ToBase64(byte[] A_0)
+	internal static object ToBase64(byte[] bytes)
 	{
-		return Convert.ToBase64String(A_0);
+		return Convert.ToBase64String(bytes);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static void DisposeObject(object A_0)
+	internal static void DisposeObject(object value)
 	{
-		((IDisposable)A_0).Dispose();
+		((IDisposable)value).Dispose();
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static void SetKey(object A_0, byte[] A_1)
+	internal static void SetKey(object algorithm, byte[] key)
 	{
-		((SymmetricAlgorithm)A_0).Key = A_1;
+		((SymmetricAlgorithm)algorithm).Key = key;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static void SetCipherMode(object A_0, CipherMode A_1)
+	internal static void SetCipherMode(object algorithm, CipherMode mode)
 	{
-		((SymmetricAlgorithm)A_0).Mode = A_1;
+		((SymmetricAlgorithm)algorithm).Mode = mode;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static object CreateEncryptor2(object A_0)
+	internal static object CreateEncryptor(object algorithm)
 	{
-		return ((SymmetricAlgorithm)A_0).CreateEncryptor();
+		return ((SymmetricAlgorithm)algorithm).CreateEncryptor();
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static byte[] TransformFinal(object A_0, byte[] A_1, int A_2, int A_3)
+	internal static byte[] TransformFinal(object transform, byte[] input, int offset, int count)
 	{
-		return ((ICryptoTransform)A_0).TransformFinalBlock(A_1, A_2, A_3);
+		return ((ICryptoTransform)transform).TransformFinalBlock(input, offset, count);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static byte[] FromBase64(object A_0)
+	internal static byte[] FromBase64(object text)
 	{
-		return Convert.FromBase64String((string)A_0);
+		return Convert.FromBase64String((string)text);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static object CreateDecryptor2(object A_0)
+	internal static object CreateDecryptor(object algorithm)
 	{
-		return ((SymmetricAlgorithm)A_0).CreateDecryptor();
+		return ((SymmetricAlgorithm)algorithm).CreateDecryptor();
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static object GetUtf8String(object A_0, byte[] A_1)
+	internal static object GetUtf8String(object encoding, byte[] bytes)
 	{
-		return ((Encoding)A_0).GetString(A_1);
+		return ((Encoding)encoding).GetString(bytes);
 	}
 }
