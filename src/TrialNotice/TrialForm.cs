@@ -128,7 +128,7 @@ namespace TrialNotice
             TrialForm.SetText(messageLabel, StringDecoder.jt(""));
             TrialForm.SetTextAlign(messageLabel, ContentAlignment.MiddleCenter);
 
-            TrialForm.SetImage(logoPicture, ((Image)(TrialForm.GetResourceObject(resources, StringDecoder.jt("")))));
+            TrialForm.SetImage(logoPicture, TrialForm.GetResourceObject(resources, StringDecoder.jt("")));
             TrialForm.SetLocation(logoPicture, new Point(7, 9));
             TrialForm.SetName(logoPicture, StringDecoder.jt(""));
             TrialForm.SetSize(logoPicture, new Size(70, 67));
@@ -173,7 +173,7 @@ namespace TrialNotice
             TrialForm.AddControl(TrialForm.GetControls(this), webSiteLink);
             TrialForm.SetFont(this, new Font(StringDecoder.jt(""), 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0))));
             TrialForm.SetFormBorderStyle(this, FormBorderStyle.FixedDialog);
-            TrialForm.SetIcon(this, ((Icon)(TrialForm.GetResourceObject(resources, StringDecoder.jt("")))));
+            TrialForm.SetIcon(this, TrialForm.GetResourceObject(resources, StringDecoder.jt("")));
             TrialForm.SetMaximizeBox(this, false);
             TrialForm.SetMinimizeBox(this, false);
             TrialForm.SetFormName(this, "");
@@ -246,10 +246,10 @@ namespace TrialNotice
             TimeSpan elapsed = TrialForm.GetElapsed(TrialForm.GetNow(), TrialForm.GetRecordDate(license));
             if (elapsed.Days != 14)
             {
-                TrialForm.SetText(messageLabel, TrialForm.FormatText(StringDecoder.jt("VABoAGUAIABlAHYAYQBsAHUAYQB0AGkAbwBuACAAdwBpAGwAbAAgAGUAeABwAGkAcgBlACAAaQBuACAAewAwAH0AIABkAGEAeQBzAC4A"), ((object)(15 - elapsed.Days))));
+                TrialForm.SetText(messageLabel, TrialForm.FormatText(StringDecoder.jt("VABoAGUAIABlAHYAYQBsAHUAYQB0AGkAbwBuACAAdwBpAGwAbAAgAGUAeABwAGkAcgBlACAAaQBuACAAewAwAH0AIABkAGEAeQBzAC4A"), 15 - elapsed.Days));
                 return;
             }
-            TrialForm.SetText(messageLabel, TrialForm.FormatText(StringDecoder.jt("VABoAGUAIABlAHYAYQBsAHUAYQB0AGkAbwBuACAAdwBpAGwAbAAgAGUAeABwAGkAcgBlACAAaQBuACAAewAwAH0AIABkAGEAeQAuAA=="), ((object)(15 - elapsed.Days))));
+            TrialForm.SetText(messageLabel, TrialForm.FormatText(StringDecoder.jt("VABoAGUAIABlAHYAYQBsAHUAYQB0AGkAbwBuACAAdwBpAGwAbAAgAGUAeABwAGkAcgBlACAAaQBuACAAewAwAH0AIABkAGEAeQAuAA=="), 15 - elapsed.Days));
         }
 
         #endregion
