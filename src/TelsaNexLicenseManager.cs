@@ -56,9 +56,9 @@ public sealed class TelsaNexLicenseManager
             try
             {
                 if (ShowFormDialog(form) == System.Windows.Forms.DialogResult.OK
-                    && GetWrappedLicense(form) != null)
+                    && GetActivatedLicense(form) != null)
                 {
-                    validator = (LicenseValidator)GetWrappedLicense(form);
+                    validator = (LicenseValidator)GetActivatedLicense(form);
                     StoreComponentLicense(component, validator);
                 }
             }
@@ -253,9 +253,9 @@ public sealed class TelsaNexLicenseManager
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object GetWrappedLicense(object form)
+    internal static object GetActivatedLicense(object form)
     {
-        return ((TrialForm)form).GetRecord();
+        return ((TrialForm)form).GetActivatedLicense();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

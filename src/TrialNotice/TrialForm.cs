@@ -204,9 +204,9 @@ namespace TrialNotice
             try
             {
                 TrialForm.ShowActivationDialog(activationForm);
-                if (TrialForm.RunSession(activationForm) != null)
+                if (TrialForm.GetActiveLicense(activationForm) != null)
                 {
-                    activatedLicense = TrialForm.RunSession(activationForm);
+                    activatedLicense = TrialForm.GetActiveLicense(activationForm);
                     TrialForm.SetFormDialogResult(this, DialogResult.OK);
                     TrialForm.CloseForm(this);
                 }
@@ -231,19 +231,19 @@ namespace TrialNotice
 
         private void UpdateTrialNotice()
         {
-            TrialForm.SetText(welcomeLabel, TrialForm.FormatText(StringDecoder.jt("VwBlACjZIgHmSX2WDGNpONXBclUnRJUHhOTbYMOUudDuVG5MGYJdMRDVuaMgRMUWMgS0RBHEJOH1GXJFsGE1VFUKjJNnKI4TmrS="), TrialForm.GetRecordValue(license)));
-            if (!TrialForm.IsRecordActive(license))
+            TrialForm.SetText(welcomeLabel, TrialForm.FormatText(StringDecoder.jt("VwBlACjZIgHmSX2WDGNpONXBclUnRJUHhOTbYMOUudDuVG5MGYJdMRDVuaMgRMUWMgS0RBHEJOH1GXJFsGE1VFUKjJNnKI4TmrS="), TrialForm.GetUserName(license)));
+            if (!TrialForm.IsTrialLicense(license))
             {
                 return;
             }
-            if (TrialForm.IsRecordExpired(license))
+            if (TrialForm.IsExpiredLicense(license))
             {
                 TrialForm.SetText(messageLabel, TrialForm.FormatMessage(StringDecoder.jt("VABoAGUAIABwAHIAbwBkAHUAYwB0ACAAdAByAGkAYQBsACAAcABlAHIAaQBvAGQAIABoAGEAcwAgAG4AbwB3ACAAZQB4AHAAaQByAGUAZAAuAA=="), new object[0]));
                 TrialForm.SetVisible(evaluateLabel, false);
                 TrialForm.SetText(evaluateButton, StringDecoder.jt(""));
                 return;
             }
-            TimeSpan elapsed = TrialForm.GetElapsed(TrialForm.GetNow(), TrialForm.GetRecordDate(license));
+            TimeSpan elapsed = TrialForm.GetElapsed(TrialForm.GetNow(), TrialForm.GetStartDate(license));
             if (elapsed.Days != 14)
             {
                 TrialForm.SetText(messageLabel, TrialForm.FormatText(StringDecoder.jt("VABoAGUAIABlAHYAYQBsAHUAYQB0AGkAbwBuACAAdwBpAGwAbAAgAGUAeABwAGkAcgBlACAAaQBuACAAewAwAH0AIABkAGEAeQBzAC4A"), 15 - elapsed.Days));
@@ -254,7 +254,7 @@ namespace TrialNotice
 
         #endregion
 
-        internal LicenseValidator GetRecord()
+        internal LicenseValidator GetActivatedLicense()
         {
             return (LicenseValidator)activatedLicense;
         }
@@ -482,7 +482,7 @@ namespace TrialNotice
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object RunSession(object form)
+        internal static object GetActiveLicense(object form)
         {
             return ((ActivationForm)form).ActiveLicense();
         }
@@ -506,7 +506,7 @@ namespace TrialNotice
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetRecordValue(object validator)
+        internal static object GetUserName(object validator)
         {
             return ((LicenseValidator)validator).GetUserName();
         }
@@ -518,13 +518,13 @@ namespace TrialNotice
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool IsRecordActive(object validator)
+        internal static bool IsTrialLicense(object validator)
         {
             return ((LicenseValidator)validator).HasLicenseFields();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool IsRecordExpired(object validator)
+        internal static bool IsExpiredLicense(object validator)
         {
             return ((LicenseValidator)validator).IsLicenseActive();
         }
@@ -536,7 +536,7 @@ namespace TrialNotice
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static DateTime GetRecordDate(object validator)
+        internal static DateTime GetStartDate(object validator)
         {
             return ((LicenseValidator)validator).GetStartDate();
         }
